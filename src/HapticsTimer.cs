@@ -1,0 +1,89 @@
+using System.Threading;
+
+namespace SeltaVan
+{
+    class HapticsTimer
+    {
+        Timer timerOutput;
+        Timer ConnectDeviceTimer;
+
+        HapticsSerialPort hapticsSerialPort;
+        HapticsDataTable hapticsDataTable;       
+
+        public bool isTimerStopped = true;
+
+        public HapticsTimer(HapticsDataTable hapticsDataTable, HapticsSerialPort hapticsSerialPort)
+        {
+            this.hapticsDataTable = hapticsDataTable;
+            this.hapticsSerialPort = hapticsSerialPort;
+
+            this.timerOutput = new Timer(TimerHapticsOutputCallback);
+            this.ConnectDeviceTimer = new Timer(TimerIsConnectCallback);
+        }
+
+        public void StartTimer(int sendingInterval)
+        {
+            timerOutput.Change(0, sendingInterval);
+            isTimerStopped = false;
+        }
+
+        public void StartAttemptConnectTimer(int miliPeriod)
+        {
+            ConnectDeviceTimer.Change(0, miliPeriod);
+        }
+
+        public void StopAttemptConnectTimer()
+        {
+            ConnectDeviceTimer.Change(Timeout.Infinite, Timeout.Infinite); // now stop send data for reset connect. don't send data.
+        }
+
+        public void StopTimer()
+        {
+            timerOutput.Change(Timeout.Infinite, Timeout.Infinite);
+            isTimerStopped = true;
+            hapticsSerialPort.SendSerialString(DeviceControlSignal.DEVICE_STOP);
+        }
+
+        private void TimerIsConnectCallback(object state)
+        {
+            if(isTimerStopped)
+                hapticsSerialPort.SendSerialString(DeviceControlSignal.DEVICE_STOP);
+
+            if (!hapticsSerialPort.isDeviceConnected)
+            {
+                HapticLoger.SetConnectionStatus(DeviceControlSignal.DEVICE_NOT_CNNECTED);
+                if (hapticsSerialPort.ConnectDevice() == DeviceControlSignal.DEVICE_CONNECTED)
+                {
+                    hapticsSerialPort.DeviceOn();
+                    HapticLoger.SetConnectionStatus(DeviceControlSignal.DEVICE_CONNECTED);
+                }
+            }
+        }
+
+        private void TimerHapticsOutputCallback(object state)
+        {
+            byte[] data = hapticsDataTable.getData();
+            int r = -1;
+            string resultStr = null;
+
+            if (hapticsSerialPort.isDeviceConnected)
+            {
+                r = hapticsSerialPort.SendSerialString(data);
+                resultStr = Util.ByteArrayToString(data) + r;
+            }
+
+            UpadateUI.UpdateControlTextAndColor("rect_01", null, data[0], false);
+            UpadateUI.UpdateControlTextAndColor("rect_02", null, data[1], false);
+            UpadateUI.UpdateControlTextAndColor("rect_03", null, data[2], false);
+            UpadateUI.UpdateControlTextAndColor("rect_04", null, data[3], false);
+            UpadateUI.UpdateControlTextAndColor("rect_05", null, data[4], false);
+            UpadateUI.UpdateControlTextAndColor("rect_06", null, data[5], false);
+        }
+
+        public void CloseTimer()
+        {
+            timerOutput.Dispose();
+            ConnectDeviceTimer.Dispose();
+        }
+    }
+}

@@ -1,0 +1,25 @@
+using System.Text;
+using System.Net.Sockets;
+
+namespace SeltaVan
+{
+    // State object for reading client data asynchronously
+    // https://msdn.microsoft.com/en-us/library/bew39x2a(v=vs.110).aspx
+    public class StateObject
+    {
+        // Size of receive buffer.
+        public const int bufferSize = 512;
+
+        // Receive buffer.
+        public Socket workSocket = null;
+        public byte[] receivedBuffer = null;
+
+        // Received data string.
+        public StringBuilder sb = new StringBuilder();
+
+        public StateObject()
+        {
+            receivedBuffer = new byte[StateObject.bufferSize];
+        }
+    }
+}
