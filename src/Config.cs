@@ -1,5 +1,3 @@
-using HapticsSDK;
-
 namespace SeltaVan
 {
     internal static class Config

@@ -5,12 +5,10 @@ using System.Text.RegularExpressions;
 using System.Collections.Generic;
 using System.IO.Ports;
 using Microsoft.Win32;
-using HapticsSDK;
 using System.Windows.Controls;
 
 namespace SeltaVan
 {
-    using DeviceInfo = HapticsSDK.DeviceInfo;
     /// <summary>
     /// Use this class to create new serial communication for haptic device.
     /// </summary>
