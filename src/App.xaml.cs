@@ -6,7 +6,7 @@ namespace SeltaVan
     {
         protected override void OnStartup(StartupEventArgs e)
         {
-            SplashScreen splash = new SplashScreen("SplashScree.png"); // splashScreen 이 있는 안되는 모양이다..
+            SplashScreen splash = new SplashScreen("SplashScree.png");
             splash.Show(true);
         }
     }

@@ -29,6 +29,7 @@ namespace SeltaVan
 
         public MainWindow()
         {
+            InitializeComponent();
         }
 
         private void btn_apply_sending_time_Click(object sender, RoutedEventArgs e)
@@ -107,9 +108,10 @@ namespace SeltaVan
 
         private void txtbox_least_sending_time_LostFocus(object sender, RoutedEventArgs e)
         {
-            double convertedVal = (double)double.Parse(txtbox_least_sending_time.Text);
+            double.TryParse(txtbox_least_sending_time.Text, out double convertedVal);
 
-            // Values outside the range are left as typed, so TextChanged keeps them marked red.
+            // Text that is no number reads as 0. Like values outside the range, it is left as
+            // typed, so TextChanged keeps it marked red.
             if (convertedVal >= 0.01 && convertedVal <= 1)
             {
                 txtbox_least_sending_time.Text = (convertedVal).ToString("N2");
