@@ -95,20 +95,16 @@ namespace SeltaVan
             for (int i = 0; i < getArray.Length; i++)
             {
                 if (getArray[i].time >= from && getArray[i].time <= to ) {
-                    data[i] = Convert.ToByte(getArray[i].intense);
+                    // 0..yMax maps to 80..255, the inverse of SetRawDataOnChart.
+                    double max = 175;
+                    max = max / yMax;
 
-                    byte max = 175;
-                    max = (byte)(max / yMax);
-                    data[i] *= max;
-                    data[i] += 80;
-                   
-                    double dByte = (data[i] * (weight / 100));
+                    double dByte = ((getArray[i].intense * max + 80) * (weight / 100));
+
+                    if (dByte > 255) dByte = 255;
+                    if (dByte < 0) dByte = 0;
 
                     data[i] = Convert.ToByte(dByte);
-
-                    if (data[i] > 255) data[i] = 255;
-                    if (data[i] < 0) data[i] = 0;
-                    
                 }
             }
 
