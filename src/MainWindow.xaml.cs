@@ -186,7 +186,7 @@ namespace SeltaVan
                 return;
             }
 
-            if(!hapticsSerialPort.setDevice(devicesInfo[(int) combobox_device_list.SelectedIndex]))
+            if(!hapticsSerialPort.setDevice(devicesInfo.Where(d => d.name.Contains(HAPTIC_DEVICE_NAME)).ElementAt(combobox_device_list.SelectedIndex)))
             {
                 HapticLoger.Log("connection failed\n");
                 return;
@@ -285,7 +285,7 @@ namespace SeltaVan
 
                         hapticsSerialPort.setDevice(current);
                         deviceConnectResult = hapticsSerialPort.ConnectDevice();
-                        combobox_device_list.SelectedIndex = i;
+                        combobox_device_list.SelectedIndex = combobox_device_list.Items.Count - 1;
                     }
                         
                 }
