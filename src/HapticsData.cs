@@ -73,8 +73,8 @@ namespace SeltaVan
             frequency = rawData[2];
             totalDataLength = rawData[3];
 
-            data = new byte[totalDataLength];
-            Array.Copy(rawData, 4, data, 0, totalDataLength);
+            data = new byte[rawData.Length - headerSize];
+            Array.Copy(rawData, headerSize, data, 0, data.Length);
         }
 
         public string getStringData()

@@ -31,6 +31,17 @@ namespace SeltaVan.Tests
         }
 
         [Fact]
+        public void UnityFrameKeepsItsPayload()
+        {
+            // HapticsServer reads every frame from Unity through HapticsData first.
+            byte[] payload = { 90, 91, 92, 93, 94, 95 };
+            HapticsData frame = new HapticsData(File(6, 10, 14, payload));
+
+            Assert.Equal(6, frame.channelNumber);
+            Assert.Equal(payload, frame.data);
+        }
+
+        [Fact]
         public void BrokenFilesAreRefused()
         {
             byte[] wrongMagic = File(6, 10, 20, new byte[12]);
