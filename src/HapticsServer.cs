@@ -78,7 +78,15 @@ namespace SeltaVan
             StateObject so = (StateObject)ar.AsyncState;
             Socket handler = so.workSocket;
 
-            int bytesRead = handler.EndReceive(ar);
+            int bytesRead = 0;
+            try
+            {
+                bytesRead = handler.EndReceive(ar);
+            }
+            catch (SocketException)
+            {
+                // A reset connection ends like a closed one.
+            }
 
             if (bytesRead > 0)
             {
@@ -87,6 +95,8 @@ namespace SeltaVan
                                      new AsyncCallback(ReadCallback), so);
                 so.sb.Remove(0, so.sb.Length);
             }
+            else
+                handler.Close();
         }
 
         private void dataProcessing(byte[] rawData)
