@@ -90,8 +90,20 @@ namespace SeltaVan
 
             if (bytesRead > 0)
             {
-                dataProcessing(so.receivedBuffer);
-                handler.BeginReceive(so.receivedBuffer, 0, StateObject.bufferSize, 0,
+                // A frame is whole once as many bytes as its length byte (rawData[3], header
+                // included) have arrived; what follows waits at the buffer's start for the next read.
+                so.receivedLength += bytesRead;
+                int frameLength;
+                while (so.receivedLength > 3
+                       && so.receivedLength >= (frameLength = Math.Max((int)so.receivedBuffer[3], HapticsData.headerSize)))
+                {
+                    byte[] frame = new byte[frameLength];
+                    Array.Copy(so.receivedBuffer, frame, frameLength);
+                    so.receivedLength -= frameLength;
+                    Array.Copy(so.receivedBuffer, frameLength, so.receivedBuffer, 0, so.receivedLength);
+                    dataProcessing(frame);
+                }
+                handler.BeginReceive(so.receivedBuffer, so.receivedLength, StateObject.bufferSize - so.receivedLength, 0,
                                      new AsyncCallback(ReadCallback), so);
                 so.sb.Remove(0, so.sb.Length);
             }

@@ -13,6 +13,8 @@ namespace SeltaVan
         // Receive buffer.
         public Socket workSocket = null;
         public byte[] receivedBuffer = null;
+        // Bytes at the start of receivedBuffer that belong to a frame not yet processed.
+        public int receivedLength = 0;
 
         // Received data string.
         public StringBuilder sb = new StringBuilder();
