@@ -133,9 +133,10 @@ namespace SeltaVan
             {
                 if (i < rawData.Length)
                 {
-                    rawData[i] -= 80;
-                    rawData[i] = (byte)((rawData[i] * y.Maximum) / max);
-                    dataLine.Add(new Location(i * interval, rawData[i]));
+                    // 80..255 maps back to 0..yMax, rounded as GetSeriesIntenseData rounds; a byte
+                    // below 80 reads as 0, and the caller's array is left as it is.
+                    int intense = Math.Max(rawData[i] - 80, 0);
+                    dataLine.Add(new Location(i * interval, Math.Round((intense * (double)y.Maximum) / max)));
                 }
                 else
                 {
