@@ -437,13 +437,14 @@ namespace SeltaVan
             try
             {
                 // Converts seconds to the file's 10 ms units. For example, "0.10" becomes 100 ms
-                // and then 10. The accepted 1 to 100 range is the same as 0.01 to 1 s.
-                double convertedVal = (double)double.Parse(txtbox_least_sending_time.Text);
+                // and then 10. The accepted 1 to 100 range is the same as 0.01 to 1 s, and is checked
+                // on the value before its byte cast; text that is no number reads as 0 and is refused.
+                double.TryParse(txtbox_least_sending_time.Text, out double convertedVal);
                 convertedVal *= 1000.0;
                 convertedVal /= 10;
                 sendingInterval = (byte)convertedVal;
 
-                if(sendingInterval < 1 || sendingInterval > 100)
+                if(convertedVal < 1 || convertedVal > 100)
                 {
                     throw new OutOfPeriodRangeException();
                 }
