@@ -8,7 +8,7 @@ namespace SeltaVan
 
         public static void Log(string str)
         {
-            UpadateUI.UpdateControlTextAndColor("textBox_print", str, null, true);
+            UpdateUI.UpdateControlTextAndColor("textBox_print", str, null, true);
         }
 
         public static void SetConnectionStatus(int status)
@@ -16,12 +16,12 @@ namespace SeltaVan
             switch (status)
             {
                 case DeviceControlSignal.DEVICE_CONNECTED:
-                    UpadateUI.UpdateControlTextAndColor("labelStatus", "연결됨", Brushes.Green, false);
-                    UpadateUI.UpdateControlTextAndColor("textBox_print", "device is connected\n", null, true);
+                    UpdateUI.UpdateControlTextAndColor("labelStatus", "연결됨", Brushes.Green, false);
+                    UpdateUI.UpdateControlTextAndColor("textBox_print", "device is connected\n", null, true);
                     break;
 
                 case DeviceControlSignal.DEVICE_NOT_CNNECTED:
-                    UpadateUI.UpdateControlTextAndColor("labelStatus", "연결 재시도 중", Brushes.Red, false);
+                    UpdateUI.UpdateControlTextAndColor("labelStatus", "연결 재시도 중", Brushes.Red, false);
                     break;
             }
         }

@@ -186,7 +186,7 @@ namespace SeltaVan
             {
                 //Device Disconnected 
                 this.isDeviceConnected = false;
-                UpadateUI.UpdateControlTextAndColor("textBox_print", e.ToString() + Environment.NewLine, null, true);
+                UpdateUI.UpdateControlTextAndColor("textBox_print", e.ToString() + Environment.NewLine, null, true);
                 return false;
             }
         }

@@ -66,8 +66,8 @@ namespace SeltaVan
             so.workSocket = listener.EndAccept(iar);
             isConnected = true;
 
-            UpadateUI.UpdateControlTextAndColor("textBox_print", "소켓 연결 요청 수락!\n", null, true);
-            UpadateUI.UpdateControlTextAndColor("labelStatus", "소켓 연결됨", null, false);
+            UpdateUI.UpdateControlTextAndColor("textBox_print", "소켓 연결 요청 수락!\n", null, true);
+            UpdateUI.UpdateControlTextAndColor("labelStatus", "소켓 연결됨", null, false);
 
             so.workSocket.BeginReceive(so.receivedBuffer, 0, StateObject.bufferSize, 0,
                                        new AsyncCallback(ReadCallback), so);
@@ -119,7 +119,7 @@ namespace SeltaVan
                 if (rawData[0] == UnitySendingSignal.newChannel)
                 {
                     hapticsDataTable.newChannel(hapticsData.channelNumber);
-                    UpadateUI.UpdateControlTextAndColor("textBox_print", "[CH] : " + hapticsData.channelNumber.ToString("X2")
+                    UpdateUI.UpdateControlTextAndColor("textBox_print", "[CH] : " + hapticsData.channelNumber.ToString("X2")
                         + "\n", null, true);
                 }
                 else if (rawData[0] == UnitySendingSignal.newData)
@@ -133,7 +133,7 @@ namespace SeltaVan
                     }
                     catch (UnvalidHapticDataException e)
                     {
-                        UpadateUI.UpdateControlTextAndColor("textBox_print", "Error : " + e.ToString() + "\n", null, true);
+                        UpdateUI.UpdateControlTextAndColor("textBox_print", "Error : " + e.ToString() + "\n", null, true);
                         return;
                     }
 
@@ -150,8 +150,8 @@ namespace SeltaVan
                 }
                 else
                 {
-                    UpadateUI.UpdateControlTextAndColor("textBox_print", "Error : Wrong Magic Number\n", null, true);
-                    UpadateUI.UpdateControlTextAndColor("textBox_print", Util.ByteArrayToString(rawData) + "\n", null, true);
+                    UpdateUI.UpdateControlTextAndColor("textBox_print", "Error : Wrong Magic Number\n", null, true);
+                    UpdateUI.UpdateControlTextAndColor("textBox_print", Util.ByteArrayToString(rawData) + "\n", null, true);
                 }
             }
         }

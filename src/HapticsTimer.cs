@@ -72,12 +72,12 @@ namespace SeltaVan
                 resultStr = Util.ByteArrayToString(data) + r;
             }
 
-            UpadateUI.UpdateControlTextAndColor("rect_01", null, data[0], false);
-            UpadateUI.UpdateControlTextAndColor("rect_02", null, data[1], false);
-            UpadateUI.UpdateControlTextAndColor("rect_03", null, data[2], false);
-            UpadateUI.UpdateControlTextAndColor("rect_04", null, data[3], false);
-            UpadateUI.UpdateControlTextAndColor("rect_05", null, data[4], false);
-            UpadateUI.UpdateControlTextAndColor("rect_06", null, data[5], false);
+            UpdateUI.UpdateControlTextAndColor("rect_01", null, data[0], false);
+            UpdateUI.UpdateControlTextAndColor("rect_02", null, data[1], false);
+            UpdateUI.UpdateControlTextAndColor("rect_03", null, data[2], false);
+            UpdateUI.UpdateControlTextAndColor("rect_04", null, data[3], false);
+            UpdateUI.UpdateControlTextAndColor("rect_05", null, data[4], false);
+            UpdateUI.UpdateControlTextAndColor("rect_06", null, data[5], false);
         }
 
         public void CloseTimer()

@@ -262,7 +262,7 @@ namespace SeltaVan
             // at 100.
             Config.InitSendingWeight(ChannelCnt, 100);
 
-            UpadateUI.mainWindow = this;
+            UpdateUI.mainWindow = this;
             hapticsSerialPort = new HapticsSerialPort();
 
             hapticsDataTable = new HapticsDataTable(ChannelCnt);

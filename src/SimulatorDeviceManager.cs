@@ -40,7 +40,7 @@ namespace SeltaVan
         {
             if (!Directory.Exists(dirPath))
             {
-                UpadateUI.UpdateControlTextAndColor("textBox_print", "Directory is not Exists \n", null, true);
+                UpdateUI.UpdateControlTextAndColor("textBox_print", "Directory is not Exists \n", null, true);
                 return false;
             }
 
@@ -56,7 +56,7 @@ namespace SeltaVan
             }
             catch
             {
-                UpadateUI.UpdateControlTextAndColor("textBox_print", "Simulator Image file read Error!", null, true);
+                UpdateUI.UpdateControlTextAndColor("textBox_print", "Simulator Image file read Error!", null, true);
                 return false;
             }
             return true;
@@ -70,12 +70,12 @@ namespace SeltaVan
             if (currentIndex + 1 < deviceQuantity)           // next device
             {
                 currentIndex++;
-                UpadateUI.UpdateControlTextAndColor("SimulatorImage", devideList[currentIndex].getFileName(), null, false);
+                UpdateUI.UpdateControlTextAndColor("SimulatorImage", devideList[currentIndex].getFileName(), null, false);
             }
             else // isLooped
             {
                 currentIndex = 0;
-                UpadateUI.UpdateControlTextAndColor("SimulatorImage", devideList[currentIndex].getFileName(), null, false);
+                UpdateUI.UpdateControlTextAndColor("SimulatorImage", devideList[currentIndex].getFileName(), null, false);
             }
 
             return 0;
@@ -89,12 +89,12 @@ namespace SeltaVan
             if (0 <= currentIndex - 1)           // priv device
             {
                 currentIndex--;
-                UpadateUI.UpdateControlTextAndColor("SimulatorImage", devideList[currentIndex].getFileName(), null, false);
+                UpdateUI.UpdateControlTextAndColor("SimulatorImage", devideList[currentIndex].getFileName(), null, false);
             }
             else // isLooped
             {
                 currentIndex = deviceQuantity-1;
-                UpadateUI.UpdateControlTextAndColor("SimulatorImage", devideList[currentIndex].getFileName(), null, false);
+                UpdateUI.UpdateControlTextAndColor("SimulatorImage", devideList[currentIndex].getFileName(), null, false);
             }
 
             return 0;

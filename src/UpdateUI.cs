@@ -5,7 +5,7 @@ using Image = System.Windows.Controls.Image;
 
 namespace SeltaVan
 {
-    class UpadateUI 
+    class UpdateUI 
     {
         public static MainWindow mainWindow = null;
 
