@@ -51,11 +51,11 @@ namespace SeltaVan
 
             if (!hapticsSerialPort.isDeviceConnected)
             {
-                HapticLoger.SetConnectionStatus(DeviceControlSignal.DEVICE_NOT_CNNECTED);
+                HapticLogger.SetConnectionStatus(DeviceControlSignal.DEVICE_NOT_CNNECTED);
                 if (hapticsSerialPort.ConnectDevice() == DeviceControlSignal.DEVICE_CONNECTED)
                 {
                     hapticsSerialPort.DeviceOn();
-                    HapticLoger.SetConnectionStatus(DeviceControlSignal.DEVICE_CONNECTED);
+                    HapticLogger.SetConnectionStatus(DeviceControlSignal.DEVICE_CONNECTED);
                 }
             }
         }

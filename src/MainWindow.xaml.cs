@@ -182,19 +182,19 @@ namespace SeltaVan
         {
             if (combobox_device_list.Items.Count < 1 || devicesInfo.Length < 1 || combobox_device_list.SelectedIndex < 0)
             {
-                HapticLoger.Log("no device to connect\n");
+                HapticLogger.Log("no device to connect\n");
                 return;
             }
 
             if(!hapticsSerialPort.setDevice(devicesInfo.Where(d => d.name.Contains(HAPTIC_DEVICE_NAME)).ElementAt(combobox_device_list.SelectedIndex)))
             {
-                HapticLoger.Log("connection failed\n");
+                HapticLogger.Log("connection failed\n");
                 return;
             }
 
             try
             {
-                HapticLoger.Log("Try to connect : " + hapticsSerialPort.getDevice().name + "(" + hapticsSerialPort.PortName + ") ...\n");
+                HapticLogger.Log("Try to connect : " + hapticsSerialPort.getDevice().name + "(" + hapticsSerialPort.PortName + ") ...\n");
                 deviceConnectResult = hapticsSerialPort.ConnectDevice();
 
                 if (deviceConnectResult == 0)
@@ -203,16 +203,16 @@ namespace SeltaVan
                     if (hapticsTimer.isTimerStopped)
                         hapticsTimer.StartTimer(Config.SENDING_INTERVAL);
 
-                    HapticLoger.Log("device is connected : " + hapticsSerialPort.getDevice().name + " ...\n");
-                    HapticLoger.SetConnectionStatus(deviceConnectResult);
+                    HapticLogger.Log("device is connected : " + hapticsSerialPort.getDevice().name + " ...\n");
+                    HapticLogger.SetConnectionStatus(deviceConnectResult);
                 } else
                 {
-                    HapticLoger.Log("connection failed\n");
+                    HapticLogger.Log("connection failed\n");
                 }
             }
             catch (Exception)
             {
-                HapticLoger.Log("\n[Error] Open/Close\n");
+                HapticLogger.Log("\n[Error] Open/Close\n");
             }
         }
 
@@ -236,7 +236,7 @@ namespace SeltaVan
                 }
             }
 
-            HapticLoger.Log("update the device list\n");
+            HapticLogger.Log("update the device list\n");
         }
 
         private void btn_Clear_Click(object sender, RoutedEventArgs e)
@@ -309,13 +309,13 @@ namespace SeltaVan
 
             simulatorDeviceManager = new SimulatorDeviceManager();
 
-            HapticLoger.mainWindow = this;
-            // The startup connection result is logged here because HapticLoger.mainWindow is
+            HapticLogger.mainWindow = this;
+            // The startup connection result is logged here because HapticLogger.mainWindow is
             // assigned just above.
             if (deviceConnectResult == 0)
             {
-                HapticLoger.Log("[OK] " + hapticsSerialPort.getDevice().name+ " is connected\n");
-                HapticLoger.SetConnectionStatus(deviceConnectResult);
+                HapticLogger.Log("[OK] " + hapticsSerialPort.getDevice().name+ " is connected\n");
+                HapticLogger.SetConnectionStatus(deviceConnectResult);
                 hapticsSerialPort.DeviceOn();
             }
         }

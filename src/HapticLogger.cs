@@ -2,7 +2,7 @@ using System.Windows.Media;
 
 namespace SeltaVan
 {
-    class HapticLoger
+    class HapticLogger
     {
         public static MainWindow mainWindow = null;
 
