@@ -5,7 +5,7 @@ namespace SeltaVan
     class DeviceControlSignal
     {
         public const int DEVICE_CONNECTED = 0;
-        public const int DEVICE_NOT_CNNECTED = -1;
+        public const int DEVICE_NOT_CONNECTED = -1;
         public const int DEVICE_CONNECTION_FAILED_READTIMEOUT = -2;
 
         public static readonly byte[] DEVICE_STOP = { 0x03, 0x03, 0x03, 0x03, 0x03, 0x03 };

@@ -20,7 +20,7 @@ namespace SeltaVan
                     UpdateUI.UpdateControlTextAndColor("textBox_print", "device is connected\n", null, true);
                     break;
 
-                case DeviceControlSignal.DEVICE_NOT_CNNECTED:
+                case DeviceControlSignal.DEVICE_NOT_CONNECTED:
                     UpdateUI.UpdateControlTextAndColor("labelStatus", "연결 재시도 중", Brushes.Red, false);
                     break;
             }

@@ -27,9 +27,9 @@ namespace SeltaVan
             isTimerStopped = false;
         }
 
-        public void StartAttemptConnectTimer(int miliPeriod)
+        public void StartAttemptConnectTimer(int milliPeriod)
         {
-            ConnectDeviceTimer.Change(0, miliPeriod);
+            ConnectDeviceTimer.Change(0, milliPeriod);
         }
 
         public void StopAttemptConnectTimer()
@@ -51,7 +51,7 @@ namespace SeltaVan
 
             if (!hapticsSerialPort.isDeviceConnected)
             {
-                HapticLogger.SetConnectionStatus(DeviceControlSignal.DEVICE_NOT_CNNECTED);
+                HapticLogger.SetConnectionStatus(DeviceControlSignal.DEVICE_NOT_CONNECTED);
                 if (hapticsSerialPort.ConnectDevice() == DeviceControlSignal.DEVICE_CONNECTED)
                 {
                     hapticsSerialPort.DeviceOn();

@@ -251,7 +251,7 @@ namespace SeltaVan
 
         private void button_SimPrev(object sender, RoutedEventArgs e)
         {
-            simulatorDeviceManager.PrivDevice();
+            simulatorDeviceManager.PrevDevice();
         }
 
         protected override void OnInitialized(EventArgs e)

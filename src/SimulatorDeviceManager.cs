@@ -25,7 +25,7 @@ namespace SeltaVan
     {
         System.String deviceImagePath = "./img/device";
       
-        List<SimulatorDevice> devideList = new List<SimulatorDevice>();
+        List<SimulatorDevice> deviceList = new List<SimulatorDevice>();
         int currentIndex = 0;
         int deviceQuantity = 0;
 
@@ -50,7 +50,7 @@ namespace SeltaVan
             {
                 foreach (FileInfo file in di.GetFiles())
                 {
-                    devideList.Add(new SimulatorDevice(file.Name, file.FullName));
+                    deviceList.Add(new SimulatorDevice(file.Name, file.FullName));
                     deviceQuantity++;
                 }
             }
@@ -70,31 +70,31 @@ namespace SeltaVan
             if (currentIndex + 1 < deviceQuantity)           // next device
             {
                 currentIndex++;
-                UpdateUI.UpdateControlTextAndColor("SimulatorImage", devideList[currentIndex].getFileName(), null, false);
+                UpdateUI.UpdateControlTextAndColor("SimulatorImage", deviceList[currentIndex].getFileName(), null, false);
             }
             else // isLooped
             {
                 currentIndex = 0;
-                UpdateUI.UpdateControlTextAndColor("SimulatorImage", devideList[currentIndex].getFileName(), null, false);
+                UpdateUI.UpdateControlTextAndColor("SimulatorImage", deviceList[currentIndex].getFileName(), null, false);
             }
 
             return 0;
         }
 
-        public int PrivDevice()
+        public int PrevDevice()
         {
             if (deviceQuantity == 0)
                 return 0;
 
-            if (0 <= currentIndex - 1)           // priv device
+            if (0 <= currentIndex - 1)           // previous device
             {
                 currentIndex--;
-                UpdateUI.UpdateControlTextAndColor("SimulatorImage", devideList[currentIndex].getFileName(), null, false);
+                UpdateUI.UpdateControlTextAndColor("SimulatorImage", deviceList[currentIndex].getFileName(), null, false);
             }
             else // isLooped
             {
                 currentIndex = deviceQuantity-1;
-                UpdateUI.UpdateControlTextAndColor("SimulatorImage", devideList[currentIndex].getFileName(), null, false);
+                UpdateUI.UpdateControlTextAndColor("SimulatorImage", deviceList[currentIndex].getFileName(), null, false);
             }
 
             return 0;
