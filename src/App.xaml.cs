@@ -6,7 +6,7 @@ namespace SeltaVan
     {
         protected override void OnStartup(StartupEventArgs e)
         {
-            SplashScreen splash = new SplashScreen("SplashScree.png");
+            SplashScreen splash = new SplashScreen("SplashScreen.png");
             splash.Show(true);
         }
     }
