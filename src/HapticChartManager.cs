@@ -99,7 +99,7 @@ namespace SeltaVan
                     double max = 175;
                     max = max / yMax;
 
-                    double dByte = ((getArray[i].intense * max + 80) * (weight / 100));
+                    double dByte = ((getArray[i].intense * max + HapticsData.MIN_OUT) * (weight / 100));
 
                     if (dByte > 255) dByte = 255;
                     if (dByte < 0) dByte = 0;
@@ -135,7 +135,7 @@ namespace SeltaVan
                 {
                     // 80..255 maps back to 0..yMax, rounded as GetSeriesIntenseData rounds; a byte
                     // below 80 reads as 0, and the caller's array is left as it is.
-                    int intense = Math.Max(rawData[i] - 80, 0);
+                    int intense = Math.Max(rawData[i] - HapticsData.MIN_OUT, 0);
                     dataLine.Add(new Location(i * interval, Math.Round((intense * (double)y.Maximum) / max)));
                 }
                 else

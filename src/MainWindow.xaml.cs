@@ -197,7 +197,7 @@ namespace SeltaVan
                 HapticLogger.Log("Try to connect : " + hapticsSerialPort.getDevice().name + "(" + hapticsSerialPort.PortName + ") ...\n");
                 deviceConnectResult = hapticsSerialPort.ConnectDevice();
 
-                if (deviceConnectResult == 0)
+                if (deviceConnectResult == DeviceControlSignal.DEVICE_CONNECTED)
                 {
                     // Pattern streaming resumes only if the timer is not already running.
                     if (hapticsTimer.isTimerStopped)
@@ -312,7 +312,7 @@ namespace SeltaVan
             HapticLogger.mainWindow = this;
             // The startup connection result is logged here because HapticLogger.mainWindow is
             // assigned just above.
-            if (deviceConnectResult == 0)
+            if (deviceConnectResult == DeviceControlSignal.DEVICE_CONNECTED)
             {
                 HapticLogger.Log("[OK] " + hapticsSerialPort.getDevice().name+ " is connected\n");
                 HapticLogger.SetConnectionStatus(deviceConnectResult);
@@ -380,7 +380,7 @@ namespace SeltaVan
                     Config.SENDING_INTERVAL = dataFile.SENDING_INTERVAL;
                     // The file stores the period in units of 10 ms, so a stored 10 becomes 100 ms
                     // here and then 0.10 s for the text box and chart axes.
-                    double newIntervalMS = (double)(dataFile.SENDING_INTERVAL * 10);
+                    double newIntervalMS = (double)(dataFile.SENDING_INTERVAL * RenralinDataFileFormat.DEVICE_CONTROL_ACCURACY_RATIO);
                     Config.SENDING_INTERVAL = (int)newIntervalMS;
                     newIntervalMS = newIntervalMS / 1000;
 
@@ -441,7 +441,7 @@ namespace SeltaVan
                 // on the value before its byte cast; text that is no number reads as 0 and is refused.
                 double.TryParse(txtbox_least_sending_time.Text, out double convertedVal);
                 convertedVal *= 1000.0;
-                convertedVal /= 10;
+                convertedVal /= RenralinDataFileFormat.DEVICE_CONTROL_ACCURACY_RATIO;
                 sendingInterval = (byte)convertedVal;
 
                 if(convertedVal < 1 || convertedVal > 100)
@@ -451,7 +451,7 @@ namespace SeltaVan
 
                 // The length field is the data length plus 8. Only bytes 0x00 follow as the
                 // remaining header fields.
-                RenralinDataFileFormat dataFile = new RenralinDataFileFormat(hapticsDataTable.useChannelSize, sendingInterval, (byte)(seriesData.Length + 8), 0x00, 0x00, 0x00, 0x00, seriesData);
+                RenralinDataFileFormat dataFile = new RenralinDataFileFormat(hapticsDataTable.useChannelSize, sendingInterval, (byte)(seriesData.Length + RenralinDataFileFormat.headerSize), 0x00, 0x00, 0x00, 0x00, seriesData);
 
                 bool? result = dlg.ShowDialog();
 
