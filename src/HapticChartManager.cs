@@ -45,21 +45,16 @@ namespace SeltaVan
             double y1 = yMax - p.Y * yMax / (lineSeries.ActualHeight);
             y1 = Math.Round(y1);
 
-            Location location = new Location(x1, y1);
-
-            return location;    
+            return new Location(x1, y1);
         }
 
 
         public static void insertData(Location location, Chart caller, double interval)
         {
-            LinearAxis lineXAxis = (LinearAxis)caller.Axes[0];
             LineSeries lineSeries = (LineSeries)caller.Series[0];
             ObservableCollection<Location> dataLine = (ObservableCollection<Location>)lineSeries.DataContext;
 
             IEnumerator<Location> iter = dataLine.GetEnumerator();
-
-            double tolerance = interval/10;
 
             while (iter.MoveNext())
             {
@@ -76,9 +71,7 @@ namespace SeltaVan
         public static Location[] GetSeriesData(Chart c)
         {
             ObservableCollection<Location> dataLine = (ObservableCollection<Location>)c.DataContext;
-            Location[] getArray = dataLine.ToArray<Location>();
-            
-            return getArray;
+            return dataLine.ToArray<Location>();
         }
 
         public static byte[] GetSeriesIntenseData(Chart c, double weight, double from, double to)
@@ -114,8 +107,6 @@ namespace SeltaVan
         public static void SetRawDataOnChart(Chart c, byte[] rawData, double interval)
         {
             ObservableCollection<Location> dataLine = new ObservableCollection<Location>();
-
-            Location[] getArray = dataLine.ToArray<Location>();
 
             LinearAxis x = (LinearAxis)c.Axes[0];
             LinearAxis y = (LinearAxis)c.Axes[1];

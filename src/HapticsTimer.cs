@@ -63,14 +63,9 @@ namespace SeltaVan
         private void TimerHapticsOutputCallback(object state)
         {
             byte[] data = hapticsDataTable.getData();
-            int r = -1;
-            string resultStr = null;
 
             if (hapticsSerialPort.isDeviceConnected)
-            {
-                r = hapticsSerialPort.SendSerialString(data);
-                resultStr = Util.ByteArrayToString(data) + r;
-            }
+                hapticsSerialPort.SendSerialString(data);
 
             UpdateUI.UpdateControlTextAndColor("rect_01", null, data[0], false);
             UpdateUI.UpdateControlTextAndColor("rect_02", null, data[1], false);

@@ -36,7 +36,7 @@ namespace SeltaVan
         {
             try
             {
-                double convertedVal = (double)double.Parse(txtbox_least_sending_time.Text);
+                double convertedVal = double.Parse(txtbox_least_sending_time.Text);
 
                 // The accepted period is 0.01 to 1 s, which is 10 to 1000 ms. A parse failure or
                 // an out-of-range value both end in the catch block and turn the box red.
@@ -59,7 +59,7 @@ namespace SeltaVan
                     // The interval is in seconds, and the axis spans 20 intervals. For example,
                     // 0.1 s gives a 0 to 2 s axis, which is the XAML default.
                     axis.Interval = convertedVal / 1000;
-                    axis.Maximum = (axis.Interval) * 20;
+                    axis.Maximum = axis.Interval * 20;
                     axis.InputScope = new InputScope { RegularExpression = axis.Interval.ToString() };
                     // Existing points are rescaled to the new interval so each drawn sample keeps
                     // its slot index.
@@ -78,7 +78,7 @@ namespace SeltaVan
 
             try
             {
-                double convertedVal = (double)double.Parse(txtbox.Text);
+                double convertedVal = double.Parse(txtbox.Text);
 
                 // This is the same 0.01 to 1 s range as Apply. It enables Apply only for a valid
                 // value.
@@ -114,7 +114,7 @@ namespace SeltaVan
             // typed, so TextChanged keeps it marked red.
             if (convertedVal >= 0.01 && convertedVal <= 1)
             {
-                txtbox_least_sending_time.Text = (convertedVal).ToString("N2");
+                txtbox_least_sending_time.Text = convertedVal.ToString("N2");
             }
         }
 
@@ -380,7 +380,7 @@ namespace SeltaVan
                     Config.SENDING_INTERVAL = dataFile.SENDING_INTERVAL;
                     // The file stores the period in units of 10 ms, so a stored 10 becomes 100 ms
                     // here and then 0.10 s for the text box and chart axes.
-                    double newIntervalMS = (double)(dataFile.SENDING_INTERVAL * RenralinDataFileFormat.DEVICE_CONTROL_ACCURACY_RATIO);
+                    double newIntervalMS = dataFile.SENDING_INTERVAL * RenralinDataFileFormat.DEVICE_CONTROL_ACCURACY_RATIO;
                     Config.SENDING_INTERVAL = (int)newIntervalMS;
                     newIntervalMS = newIntervalMS / 1000;
 
@@ -395,7 +395,7 @@ namespace SeltaVan
                     for (int i = 0; i < dataFile.channelCount; i++)
                     {
                         for (int j = 0; j < dataLen; j++)
-                            tmpData[j] = (byte)dataFile.data[i * dataLen + j];
+                            tmpData[j] = dataFile.data[i * dataLen + j];
 
                         Chart chart = (Chart)grid_haptic_editer.Children[i];
                         HapticChartManager.SetRawDataOnChart(chart, tmpData, newIntervalMS);

@@ -23,7 +23,7 @@ namespace SeltaVan
 
     class SimulatorDeviceManager
     {
-        System.String deviceImagePath = "./img/device";
+        string deviceImagePath = "./img/device";
       
         List<SimulatorDevice> deviceList = new List<SimulatorDevice>();
         int currentIndex = 0;

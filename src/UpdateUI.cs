@@ -66,9 +66,8 @@ namespace SeltaVan
             {
                 try
                 {
-                    string ur = str.ToString();
                     Image img = (Image)control;
-                    img.Source = new ImageSourceConverter().ConvertFromString(ur) as ImageSource;
+                    img.Source = new ImageSourceConverter().ConvertFromString(str) as ImageSource;
                 }
                 catch
                 {
