@@ -124,8 +124,6 @@ namespace SeltaVan
                 }
                 else if (rawData[0] == UnitySendingSignal.newData)
                 {
-                    Array.Resize(ref rawData, rawData[3]);
-
                     RenralinDataFileFormat data;
                     try
                     {
